@@ -53,6 +53,6 @@ public class AppSettings
     public bool UseWindowsGraphicsCapture { get; set; }
     public bool UseExperimentalUi { get; set; }
 
-    // Set before the installer starts, so the next settings window shows the changelog
+    // Set once an update's installer has started, so the next settings window shows its changelog
     public bool JustUpdated { get; set; }
 }
