@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows.Input;
 
@@ -18,8 +17,6 @@ public sealed class HotKeyManager : IDisposable
     private const uint ModNoRepeat = 0x4000;
     private const uint VkSnapshot = 0x2C;
 
-    private readonly List<int> _registeredIds = new();
-
     public void ApplySettingsHotkey()
     {
         UnregisterAll();
@@ -29,20 +26,17 @@ public sealed class HotKeyManager : IDisposable
 
     public void Dispose() => UnregisterAll();
 
-    private void Register(int id, string text)
+    private static void Register(int id, string text)
     {
-        if (TryParseHotkey(text, out uint modifiers, out uint virtualKey)
-            && RegisterHotKey(IntPtr.Zero, id, modifiers | ModNoRepeat, virtualKey))
-        {
-            _registeredIds.Add(id);
-        }
+        if (TryParseHotkey(text, out uint modifiers, out uint virtualKey))
+            RegisterHotKey(IntPtr.Zero, id, modifiers | ModNoRepeat, virtualKey);
     }
 
-    private void UnregisterAll()
+    // An id that is not registered is simply refused
+    private static void UnregisterAll()
     {
-        foreach (int id in _registeredIds)
-            UnregisterHotKey(IntPtr.Zero, id);
-        _registeredIds.Clear();
+        UnregisterHotKey(IntPtr.Zero, CaptureHotkeyId);
+        UnregisterHotKey(IntPtr.Zero, PresetHotkeyId);
     }
 
     /// <summary>
