@@ -40,8 +40,9 @@ public static class UpdateManager
             // An unreachable server or a bad answer is no update
         }
 
-        // Set only once the answer is in, so an open update modal keeps its update meanwhile
-        LatestUpdate = newer;
+        // Replaced only by a newer find, so an open update modal keeps its update when a later check fails
+        if (newer != null)
+            LatestUpdate = newer;
         return newer != null;
     }
 

@@ -26,7 +26,7 @@ public class UpdateManagerTests : TestSettingsFile
     [Theory]
     [InlineData("1.2.0")]
     [InlineData("1.10.0")]
-    public async Task Check_SameOrOlderVersion_ReturnsFalseAndLeavesNoUpdate(string currentVersion)
+    public async Task Check_SameOrOlderVersion_ReturnsFalseAndKeepsTheOfferedUpdate(string currentVersion)
     {
         using var server = ServerOffering("{\"version\": \"1.2.0\", \"mandatory\": false}");
         UpdateManager.BaseUrl = server.BaseUrl;
@@ -34,15 +34,23 @@ public class UpdateManagerTests : TestSettingsFile
 
         Assert.False(await UpdateManager.CheckForUpdatesAsync(currentVersion));
 
-        Assert.Null(UpdateManager.LatestUpdate);
+        // An open update modal still downloads what it offers
+        Assert.Equal("1.2.0", UpdateManager.LatestUpdate?.Version);
     }
 
     [Fact]
-    public async Task Check_UnreachableServer_ReturnsFalse()
+    public async Task Check_UnreachableServer_ReturnsFalseAndKeepsTheOfferedUpdate()
     {
+        using (var server = ServerOffering("{\"version\": \"2.0.0\", \"mandatory\": false}"))
+        {
+            UpdateManager.BaseUrl = server.BaseUrl;
+            await UpdateManager.CheckForUpdatesAsync("1.0.0");
+        }
         UpdateManager.BaseUrl = LoopbackServer.UnreachableUrl();
 
         Assert.False(await UpdateManager.CheckForUpdatesAsync("1.0.0"));
+
+        Assert.Equal("2.0.0", UpdateManager.LatestUpdate?.Version);
     }
 
     [Fact]
