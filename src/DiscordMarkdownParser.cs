@@ -112,11 +112,11 @@ namespace Galretor
                 else if (matchValue.StartsWith("["))
                 {
                     var linkMatch = Regex.Match(matchValue, @"\[(.+?)\]\((.+?)\)");
-                    if (linkMatch.Success)
+                    if (linkMatch.Success && Uri.TryCreate(linkMatch.Groups[2].Value, UriKind.Absolute, out var linkUri))
                     {
                         var hyperlink = new Hyperlink(new Run(linkMatch.Groups[1].Value))
                         {
-                            NavigateUri = new Uri(linkMatch.Groups[2].Value),
+                            NavigateUri = linkUri,
                             TextDecorations = System.Windows.TextDecorations.Underline,
                             Foreground = new SolidColorBrush(Color.FromRgb(88, 101, 242))
                         };
@@ -129,6 +129,11 @@ namespace Galretor
                             e.Handled = true;
                         };
                         tb.Inlines.Add(hyperlink);
+                    }
+                    else if (linkMatch.Success)
+                    {
+                        // A target that is no absolute address leaves the link's text as plain text
+                        AddRun(tb, linkMatch.Groups[1].Value, isQuote, isH1, isH2, isH3);
                     }
                 }
 
