@@ -414,14 +414,14 @@ public partial class SettingsWindow : Window
             settings.AskBeforeSaving = ChkAskBeforeSaving.IsChecked == true;
             settings.DarkMode = ChkDarkMode.IsChecked == true;
             settings.SaveLocation = TxtSaveLocation.Text;
-            settings.HotkeyText = BtnHotkey.Content.ToString() ?? "PRTSC";
+            settings.HotkeyText = _isListeningForHotkey ? settings.HotkeyText : BtnHotkey.Content.ToString() ?? "PRTSC";
             settings.ImageFormat = RadFormatJpeg.IsChecked == true ? "JPEG" : "PNG";
             settings.BackupToCloud = ChkBackupToCloud.IsChecked == true;
             settings.ImageQuality = (int)SldQuality.Value;
             settings.LimitColors256 = ChkLimitColors.IsChecked == true;
             settings.AskPresetSizeOnHotkey = ChkAskPresetSize.IsChecked == true;
             settings.ActivePresetIndex = CboDefaultPreset.SelectedIndex >= 0 ? CboDefaultPreset.SelectedIndex : 0;
-            settings.PresetHotkeyText = BtnPresetHotkey.Content.ToString() ?? "CTRL + PRTSC";
+            settings.PresetHotkeyText = _isCapturingPresetHotkey ? settings.PresetHotkeyText : BtnPresetHotkey.Content.ToString() ?? "CTRL + PRTSC";
             settings.ApiKey = TxtApiKey.Password;
             settings.UseCompactToolbar = ChkUseCompactToolbar.IsChecked == true;
             settings.ShowToolPen = ChkToolPen.IsChecked == true;

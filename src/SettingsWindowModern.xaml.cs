@@ -354,14 +354,14 @@ namespace Galretor
                 s.AskBeforeSaving = ChkAskBeforeSaving.IsChecked ?? false;
                 s.DarkMode = ChkDarkMode.IsChecked ?? false;
                 s.SaveLocation = TxtSaveLocation.Text;
-                s.HotkeyText = BtnHotkey.Content.ToString() ?? "PRTSC";
+                s.HotkeyText = _isListeningForHotkey ? s.HotkeyText : BtnHotkey.Content.ToString() ?? "PRTSC";
                 s.ImageFormat = RadFormatJpeg.IsChecked == true ? "JPEG" : "PNG";
                 s.BackupToCloud = ChkBackupToCloud.IsChecked ?? false;
                 s.ImageQuality = (int)SldQuality.Value;
                 s.LimitColors256 = ChkLimitColors.IsChecked ?? false;
                 s.AskPresetSizeOnHotkey = ChkAskPresetSize.IsChecked ?? false;
                 s.ActivePresetIndex = CboDefaultPreset.SelectedIndex >= 0 ? CboDefaultPreset.SelectedIndex : 0;
-                s.PresetHotkeyText = BtnPresetHotkey.Content.ToString() ?? "CTRL + PRTSC";
+                s.PresetHotkeyText = _isCapturingPresetHotkey ? s.PresetHotkeyText : BtnPresetHotkey.Content.ToString() ?? "CTRL + PRTSC";
                 s.ApiKey = TxtApiKey.Password;
 
                 // Toolbar
