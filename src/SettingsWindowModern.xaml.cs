@@ -510,8 +510,8 @@ namespace Galretor
             if (_isListeningForHotkey)
             {
                 e.Handled = true;
-                if (e.Key == Key.LeftCtrl || e.Key == Key.RightCtrl || e.Key == Key.LeftAlt || e.Key == Key.RightAlt || e.Key == Key.LeftShift || e.Key == Key.RightShift || e.Key == Key.System || e.Key == Key.LWin || e.Key == Key.RWin) return; // Блокируем зарезервированные и только модификаторы
                 Key actualKey = (e.Key == Key.System) ? e.SystemKey : e.Key;
+                if (actualKey == Key.LeftCtrl || actualKey == Key.RightCtrl || actualKey == Key.LeftAlt || actualKey == Key.RightAlt || actualKey == Key.LeftShift || actualKey == Key.RightShift || actualKey == Key.LWin || actualKey == Key.RWin) return; // Блокируем зарезервированные и только модификаторы
 
                 var modi = Keyboard.Modifiers;
                 string txt = "";
