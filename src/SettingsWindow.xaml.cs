@@ -467,7 +467,6 @@ public partial class SettingsWindow : Window
     {
         bool isDark = ChkDarkMode.IsChecked == true;
         SettingsManager.Current.DarkMode = isDark;
-        SettingsManager.Save();
 
         ThemeManager.ApplyTheme(isDark);
         (System.Windows.Application.Current as App)?.RefreshTrayMenu();

@@ -407,7 +407,6 @@ namespace Galretor
             bool dark = ChkDarkMode.IsChecked ?? false;
             var s = SettingsManager.Current;
             s.DarkMode = dark;
-            SettingsManager.Save();
             ThemeManager.ApplyTheme(dark);
             (Application.Current as App)?.RefreshTrayMenu();
         }
