@@ -95,6 +95,10 @@ public partial class App : System.Windows.Application
             if (_settingsWindow.WindowState == WindowState.Minimized)
                 _settingsWindow.WindowState = WindowState.Normal;
             _settingsWindow.Activate();
+            if (showUpdateModal && _settingsWindow is SettingsWindowModern modern)
+                modern.ShowUpdateModal();
+            else if (showUpdateModal && _settingsWindow is SettingsWindow classic)
+                classic.ShowUpdateModal();
             return;
         }
 

@@ -118,7 +118,7 @@ public partial class SettingsWindow : Window
         }
     }
 
-    private async void ShowUpdateModal()
+    internal async void ShowUpdateModal()
     {
         UpdateModalOverlay.Visibility = Visibility.Visible;
         PanelUpdateChangelog.Visibility = Visibility.Collapsed;

@@ -116,7 +116,7 @@ namespace Galretor
             }
         }
 
-        private async void ShowUpdateModal()
+        internal async void ShowUpdateModal()
         {
             UpdateModalOverlay.Visibility = Visibility.Visible;
             PanelUpdateChangelog.Visibility = Visibility.Collapsed;
