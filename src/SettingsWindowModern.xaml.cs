@@ -1,18 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using System.Net.Http;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using WpfInlines = System.Windows.Documents.Inline;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using System.Text.Json;
 using System.Text.RegularExpressions;
 using Forms = System.Windows.Forms;
 using Galretor.Services;
