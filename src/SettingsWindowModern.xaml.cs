@@ -32,7 +32,7 @@ namespace Galretor
             CheckForUpdatesAsync();
             Utils.WindowMaximizeBehavior.EnableWorkAreaMaximize(this);
 
-            // Window state handling для maximize/restore
+            // Window state handling for maximize/restore
             StateChanged += (s, e) =>
             {
                 bool isMax = WindowState == WindowState.Maximized;
@@ -506,7 +506,7 @@ namespace Galretor
             {
                 e.Handled = true;
                 Key actualKey = (e.Key == Key.System) ? e.SystemKey : e.Key;
-                if (actualKey == Key.LeftCtrl || actualKey == Key.RightCtrl || actualKey == Key.LeftAlt || actualKey == Key.RightAlt || actualKey == Key.LeftShift || actualKey == Key.RightShift || actualKey == Key.LWin || actualKey == Key.RWin) return; // Блокируем зарезервированные и только модификаторы
+                if (actualKey == Key.LeftCtrl || actualKey == Key.RightCtrl || actualKey == Key.LeftAlt || actualKey == Key.RightAlt || actualKey == Key.LeftShift || actualKey == Key.RightShift || actualKey == Key.LWin || actualKey == Key.RWin) return; // Ignore modifier-only presses
 
                 var modi = Keyboard.Modifiers;
                 string txt = "";
@@ -553,7 +553,7 @@ namespace Galretor
 
         private void BtnClose_Click(object sender, RoutedEventArgs e)
         {
-            // По ТЗ: "При закрытии окна кнопкой Cancel, все изменения должны отменяться"
+            // Cancel discards every unsaved change
             SettingsManager.Load();
             Utils.ThemeManager.ApplyTheme(SettingsManager.Current.DarkMode);
             (System.Windows.Application.Current as App)?.RefreshTrayMenu();
