@@ -131,7 +131,7 @@ public partial class SettingsWindow : Window
             {
                 BtnCloseModal.Visibility = Visibility.Visible;
                 if (TxtUpdateModalDesc != null)
-                    TxtUpdateModalDesc.Text = $"A new version of Galretor is ready to be installed. Download it now to get the latest features and bug fixes.";
+                    TxtUpdateModalDesc.Text = "A new version of Galretor is ready to be installed. Download it now to get the latest features and bug fixes.";
             }
 
             // Fetch changelog for newest version
@@ -269,8 +269,7 @@ public partial class SettingsWindow : Window
 
         if (settings.Presets.Count > 0)
         {
-            int safeIndex = Math.Clamp(settings.ActivePresetIndex, 0, settings.Presets.Count - 1);
-            CboDefaultPreset.SelectedIndex = safeIndex;
+            CboDefaultPreset.SelectedIndex = Math.Clamp(settings.ActivePresetIndex, 0, settings.Presets.Count - 1);
         }
     }
 
@@ -337,10 +336,7 @@ public partial class SettingsWindow : Window
 
         TxtAppVersion.Text = $"Galretor {appVersionStr}";
 
-        string rawOsDescription = RuntimeInformation.OSDescription;
-        string arch = RuntimeInformation.OSArchitecture.ToString();
-
-        TxtOsInfo.Text = $"{rawOsDescription} ({arch})";
+        TxtOsInfo.Text = $"{RuntimeInformation.OSDescription} ({RuntimeInformation.OSArchitecture})";
     }
 
     private async void CheckForUpdatesAsync()

@@ -50,7 +50,7 @@ namespace Galretor
             {
                 SettingsManager.Current.JustUpdated = false;
                 SettingsManager.Save();
-                ShowCurrentChangelogModal("Update Successful!", $"Galretor has been successfully updated to the latest version. Here is what is new:", "Awesome!");
+                ShowCurrentChangelogModal("Update Successful!", "Galretor has been successfully updated to the latest version. Here is what is new:", "Awesome!");
             }
 
             if (showUpdateModal)
@@ -128,7 +128,7 @@ namespace Galretor
                 else
                 {
                     BtnCloseModal.Visibility = Visibility.Visible;
-                    if (TxtUpdateModalDesc != null) TxtUpdateModalDesc.Text = $"A new version of Galretor is ready to be installed. Download it now to get the latest features and bug fixes.";
+                    if (TxtUpdateModalDesc != null) TxtUpdateModalDesc.Text = "A new version of Galretor is ready to be installed. Download it now to get the latest features and bug fixes.";
                 }
 
                 TxtUpdateChangelogPreview.Text = "Fetching preview...";
@@ -245,8 +245,7 @@ namespace Galretor
 
             if (s.Presets.Count > 0)
             {
-                var index = Math.Clamp(s.ActivePresetIndex, 0, s.Presets.Count - 1);
-                CboDefaultPreset.SelectedIndex = index;
+                CboDefaultPreset.SelectedIndex = Math.Clamp(s.ActivePresetIndex, 0, s.Presets.Count - 1);
             }
         }
 
@@ -292,7 +291,7 @@ namespace Galretor
         {
             var version = Assembly.GetExecutingAssembly().GetName().Version;
             TxtAppVersion.Text = $"Galretor {(version != null ? $"v{version.Major}.{version.Minor}.{version.Build}" : "v1.0.0")}";
-            TxtOsInfo.Text = $"{RuntimeInformation.OSDescription} ({RuntimeInformation.OSArchitecture.ToString()})";
+            TxtOsInfo.Text = $"{RuntimeInformation.OSDescription} ({RuntimeInformation.OSArchitecture})";
         }
 
         private async void CheckForUpdatesAsync()
@@ -401,8 +400,7 @@ namespace Galretor
         private void ChkDarkMode_Click(object sender, RoutedEventArgs e)
         {
             bool dark = ChkDarkMode.IsChecked ?? false;
-            var s = SettingsManager.Current;
-            s.DarkMode = dark;
+            SettingsManager.Current.DarkMode = dark;
             ThemeManager.ApplyTheme(dark);
             (Application.Current as App)?.RefreshTrayMenu();
         }
