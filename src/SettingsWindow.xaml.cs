@@ -815,10 +815,10 @@ public partial class SettingsWindow : Window
 
         await UpdateManager.PerformUpdateAsync();
 
-        if (sender is System.Windows.Controls.Button btn2)
+        if (sender is System.Windows.Controls.Button btnEnd)
         {
-            btn2.Content = "Download Failed";
-            btn2.IsEnabled = true;
+            btnEnd.Content = "Download Failed";
+            btnEnd.IsEnabled = true;
         }
     }
 

@@ -303,8 +303,8 @@ namespace Galretor
 
                 await Task.Delay(1000);
                 var currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
-                string curver = currentVersion != null ? $"{currentVersion.Major}.{currentVersion.Minor}.{currentVersion.Build}" : "1.0.0";
-                bool updateAvailable = await UpdateManager.CheckForUpdatesAsync(curver);
+                string appVersionStr = currentVersion != null ? $"{currentVersion.Major}.{currentVersion.Minor}.{currentVersion.Build}" : "1.0.0";
+                bool updateAvailable = await UpdateManager.CheckForUpdatesAsync(appVersionStr);
                 if (updateAvailable)
                 {
                     BtnUpdateApp.Visibility = Visibility.Visible;
@@ -506,11 +506,11 @@ namespace Galretor
                 Key actualKey = (e.Key == Key.System) ? e.SystemKey : e.Key;
                 if (actualKey == Key.LeftCtrl || actualKey == Key.RightCtrl || actualKey == Key.LeftAlt || actualKey == Key.RightAlt || actualKey == Key.LeftShift || actualKey == Key.RightShift || actualKey == Key.LWin || actualKey == Key.RWin) return; // Ignore modifier-only presses
 
-                var modi = Keyboard.Modifiers;
+                var modifiers = Keyboard.Modifiers;
                 string txt = "";
-                if (modi.HasFlag(ModifierKeys.Control)) txt += "CTRL + ";
-                if (modi.HasFlag(ModifierKeys.Shift)) txt += "SHIFT + ";
-                if (modi.HasFlag(ModifierKeys.Alt)) txt += "ALT + ";
+                if (modifiers.HasFlag(ModifierKeys.Control)) txt += "CTRL + ";
+                if (modifiers.HasFlag(ModifierKeys.Shift)) txt += "SHIFT + ";
+                if (modifiers.HasFlag(ModifierKeys.Alt)) txt += "ALT + ";
                 BtnHotkey.Content = txt + actualKey.ToString().ToUpper();
                 _isListeningForHotkey = false;
             }
